@@ -7,7 +7,7 @@ namespace DataAccessTool
     public class DataAccess
     {
         //Create a default connection to use to access any database.
-        private const string _defaultConnectionString = @"Data Source=db-server.example\SQLEXPRESS;Initial Catalog=Exam;Integrated Security=True";
+        private static readonly string _defaultConnectionString = Environment.GetEnvironmentVariable("EXAM_CONNECTION_STRING") ?? @"Data Source=db-server.example\SQLEXPRESS;Initial Catalog=Exam;Integrated Security=True";
         private static SqlConnection _defaultDataConnection = new SqlConnection(_defaultConnectionString);
         //Create a connection that can be changed if needed to use a different database.
         

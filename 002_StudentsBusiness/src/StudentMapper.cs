@@ -13,7 +13,7 @@ namespace StudentsBusiness
     public class StudentMapper
     {
         // Connection string to the Exam database
-        private const string _connectionString = @"Data Source=dbserver.example\SQLEXPRESS;Initial Catalog=Exam;Integrated Security=True";
+        private static readonly string _connectionString = Environment.GetEnvironmentVariable("EXAM_CONNECTION_STRING") ?? @"Data Source=dbserver.example\SQLEXPRESS;Initial Catalog=Exam;Integrated Security=True";
 
         // Initialize a DataAccess object with the connection string
         DataAccess _da = new DataAccess(_connectionString);
