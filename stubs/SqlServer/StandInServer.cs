@@ -122,7 +122,7 @@ namespace SqlServer
                 // LOGIN7: nothing is checked; the database named at offset 68 is the one reported.
                 int databaseLength = BitConverter.ToUInt16(payload, 70);
                 byte[] database = Counted(databaseLength, payload.AsSpan(BitConverter.ToUInt16(payload, 68), databaseLength * 2).ToArray());
-                byte[] program = Counted(8, Encoding.Unicode.GetBytes("stand-in"));
+                byte[] program = BVarChar("stand-in");
                 w.Write((byte)0xAD);
                 w.Write((ushort)(program.Length + 9));
                 w.Write(new byte[] { 0x01, 0x74, 0x00, 0x00, 0x04 });
@@ -290,7 +290,7 @@ namespace SqlServer
                 {
                     w.Write((byte)(types[i] == 0x26 ? 4 : 8));
                 }
-                w.Write(Counted(reader.GetName(i).Length, Encoding.Unicode.GetBytes(reader.GetName(i))));
+                w.Write(BVarChar(reader.GetName(i)));
             }
             while (reader.Read())
             {
@@ -329,6 +329,11 @@ namespace SqlServer
             result[0] = (byte)count;
             data.CopyTo(result, 1);
             return result;
+        }
+
+        private static byte[] BVarChar(string text)
+        {
+            return Counted(text.Length, Encoding.Unicode.GetBytes(text));
         }
 
         private static void EnvChange(BinaryWriter w, byte type, byte[] newValue, byte[] oldValue)
