@@ -11,7 +11,7 @@ namespace DataAccessTool
         private static SqlConnection _defaultDataConnection = new SqlConnection(_defaultConnectionString);
         //Create a connection that can be changed if needed to use a different database.
         
-        private static SqlConnection _dataConnection;
+        private SqlConnection _dataConnection;
 
         //default constructor sets connection to default connection
         public DataAccess()
@@ -23,8 +23,6 @@ namespace DataAccessTool
         //Set as a string.
         public DataAccess(string customConnectionString)
         {
-            // Replaces the shared static connection for every DataAccess instance, not just this
-            // one; a connection left open by the previous instance is not closed here.
             _dataConnection = new SqlConnection(customConnectionString);
         }
         //Provide a way to open up the connection.
@@ -62,7 +60,7 @@ namespace DataAccessTool
         {
             SqlCommand cmd = new SqlCommand();
             GetConnection();
-            PrepareCommand(cmd, null, commandType, commandText, commandParameters);
+            PrepareCommand(_dataConnection, cmd, null, commandType, commandText, commandParameters);
             // The cast needs the first column of the first row to be an int, so the command must
             // select a count or id; a null result or other type throws here, before the connection
             // is closed.
@@ -76,7 +74,7 @@ namespace DataAccessTool
         public static object GetSingleDataItem(SqlConnection connection, CommandType commandType, string commandText, SqlParameter[] commandParameters)
         {
             SqlCommand command = new SqlCommand();
-            PrepareCommand(command, null, commandType, commandText, commandParameters);
+            PrepareCommand(connection, command, null, commandType, commandText, commandParameters);
             object result = command.ExecuteScalar();
             command.Parameters.Clear();
             return result;
@@ -89,7 +87,7 @@ namespace DataAccessTool
             DataSet ds = new DataSet();
             GetConnection();
             // Always runs commandText as a stored procedure name.
-            PrepareCommand(cmd, null, CommandType.StoredProcedure, commandText, commandParameters);
+            PrepareCommand(_dataConnection, cmd, null, CommandType.StoredProcedure, commandText, commandParameters);
             SqlDataAdapter adp = new SqlDataAdapter(cmd);
             adp.Fill(ds);
             _dataConnection.Close();
@@ -103,23 +101,21 @@ namespace DataAccessTool
         public static int ExecuteTransaction(SqlTransaction transaction, CommandType commandType, string commandText, SqlParameter[] commandParameters)
         {
             SqlCommand cmd = new SqlCommand();
-            PrepareCommand(cmd, transaction, commandType, commandText, commandParameters);
+            PrepareCommand(transaction.Connection, cmd, transaction, commandType, commandText, commandParameters);
             int val = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
             return val;
         }
 
         //prepare the command and connection you are using
-        private static void PrepareCommand(SqlCommand command, SqlTransaction transaction, CommandType commandType, string commandText, SqlParameter[] commandParameters)
+        private static void PrepareCommand(SqlConnection connection, SqlCommand command, SqlTransaction transaction, CommandType commandType, string commandText, SqlParameter[] commandParameters)
         {
-            // Every method here uses the one static connection, so the last constructor call
-            // decides the database for all instances; this opens it only when fully Closed, so a
-            // Broken connection is passed on as is.
-            if(_dataConnection.State == ConnectionState.Closed)
+            // Opens the connection only when fully Closed, so a Broken connection is passed on as is.
+            if(connection.State == ConnectionState.Closed)
             {
-                _dataConnection.Open();
+                connection.Open();
             }
-            command.Connection = _dataConnection;
+            command.Connection = connection;
             command.CommandText = commandText;
             if(transaction != null)
             {
@@ -140,7 +136,7 @@ namespace DataAccessTool
             {
                 GetConnection();
                 SqlCommand cmd = new SqlCommand();
-                PrepareCommand(cmd, null, type, cmdText, cmdParams);
+                PrepareCommand(_dataConnection, cmd, null, type, cmdText, cmdParams);
                 result = cmd.ExecuteNonQuery();
                 CloseConnection();
                 return "Success!";

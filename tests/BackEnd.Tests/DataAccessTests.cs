@@ -11,6 +11,7 @@ namespace BackEnd.Tests
     {
         private const string InsertText = "INSERT INTO Students (StudentName, Class1, Status, EnteredDate, Ranking) VALUES (@name, @class1, @status, @enteredDate, @ranking)";
         private const string RankingText = "SELECT Ranking, StudentName FROM Students WHERE StudentName = @name";
+        private static readonly string OtherDatabase = StandInFixture.Start();
 
         private readonly DataAccess _dataAccess = new DataAccess();
         private readonly string _name = "Barbara " + Guid.NewGuid().ToString("N");
@@ -63,14 +64,28 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void GetSingleDataItem_GivesTheFirstColumnOfTheFirstRow_OfAQueryOrAProcedure()
+        public void GetSingleDataItem_GivesTheFirstColumnOfTheFirstRow_OfAQueryOrAProcedure_OnTheConnectionGiven()
         {
             _dataAccess.Execute(CommandType.Text, InsertText, Row(_name, 5));
+            using (SqlConnection other = new SqlConnection(OtherDatabase))
+            {
+                Assert.Null(DataAccess.GetSingleDataItem(other, CommandType.Text, RankingText, Name(_name)));
+            }
 
             Assert.Equal(5, DataAccess.GetSingleDataItem(_dataAccess.GetConnection(), CommandType.Text, RankingText, Name(_name)));
             object id = DataAccess.GetSingleDataItem(_dataAccess.GetConnection(), CommandType.StoredProcedure, "getStudentByName",
                 new[] { new SqlParameter("@studentName", _name) });
             Assert.Equal(id, DataAccess.GetSingleDataItem(_dataAccess.GetConnection(), CommandType.Text, "SELECT StudentID FROM Students WHERE StudentName = @name", Name(_name)));
+        }
+
+        [Fact]
+        public void EachDataAccess_KeepsItsOwnDatabase()
+        {
+            DataAccess other = new DataAccess(OtherDatabase);
+            _dataAccess.Execute(CommandType.Text, InsertText, Row(_name, 3));
+
+            Assert.Single(_dataAccess.GetDataSet("getStudentByName", new[] { new SqlParameter("@studentName", _name) }).Tables[0].Rows);
+            Assert.Empty(other.GetDataSet("getStudentByName", new[] { new SqlParameter("@studentName", _name) }).Tables[0].Rows);
         }
 
         [Fact]

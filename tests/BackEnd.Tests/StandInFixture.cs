@@ -4,7 +4,7 @@ using System.Threading;
 using SqlServer;
 using Xunit;
 
-// DataAccess keeps one static connection for every instance, so the tests run one at a time.
+// Every DataAccess() shares the default connection, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BackEnd.Tests
@@ -15,9 +15,15 @@ namespace BackEnd.Tests
     {
         public StandInFixture()
         {
+            Environment.SetEnvironmentVariable("EXAM_CONNECTION_STRING", Start());
+        }
+
+        // Each stand-in started is a database of its own; this gives its connection string.
+        public static string Start()
+        {
             StandInServer server = new StandInServer(0, Path.Combine(AppContext.BaseDirectory, "Exam.sql"));
             new Thread(server.Serve) { IsBackground = true }.Start();
-            Environment.SetEnvironmentVariable("EXAM_CONNECTION_STRING", "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=Exam;User ID=sa;Password=ANY");
+            return "Data Source=127.0.0.1," + server.Port + ";Initial Catalog=Exam;User ID=sa;Password=ANY";
         }
     }
 
