@@ -61,10 +61,7 @@ namespace DataAccessTool
             SqlCommand cmd = new SqlCommand();
             GetConnection();
             PrepareCommand(_dataConnection, cmd, null, commandType, commandText, commandParameters);
-            // The cast needs the first column of the first row to be an int, so the command must
-            // select a count or id; a null result or other type throws here, before the connection
-            // is closed.
-            int result = (int)cmd.ExecuteScalar();
+            int result = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
             _dataConnection.Close();
             return result;

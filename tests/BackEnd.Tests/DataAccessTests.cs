@@ -52,12 +52,12 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ModifyDB_ReturnsTheSelectedCount()
+        public void ModifyDB_ReturnsTheRowsAffected()
         {
-            _dataAccess.Execute(CommandType.Text, InsertText, Row(_name + " one", 1));
+            Assert.Equal(1, _dataAccess.ModifyDB(CommandType.Text, InsertText, Row(_name + " one", 1)));
             _dataAccess.Execute(CommandType.Text, InsertText, Row(_name + " two", 1));
 
-            int count = _dataAccess.ModifyDB(CommandType.Text, "UPDATE Students SET Ranking = @ranking WHERE StudentName LIKE @pattern; SELECT COUNT(*) FROM Students WHERE Ranking = @ranking AND StudentName LIKE @pattern",
+            int count = _dataAccess.ModifyDB(CommandType.Text, "UPDATE Students SET Ranking = @ranking WHERE StudentName LIKE @pattern",
                 new[] { new SqlParameter("@ranking", 7), new SqlParameter("@pattern", _name + "%") });
 
             Assert.Equal(2, count);
