@@ -1,6 +1,6 @@
 // A stand-in for SQL Server, not SQL Server. It speaks the part of TDS 7.4 that System.Data.SqlClient
 // uses in this project, over TCP on 127.0.0.1, and hands all SQL to one in-memory SQLite database.
-// Start: dotnet run --project stubs/SqlServer -- PORT 002_StudentsBusiness/Exam.sql
+// Start: dotnet run --project stubs/SqlServer -- PORT StudentsBusiness/Exam.sql
 using System;
 using System.Collections.Generic;
 using System.IO;
