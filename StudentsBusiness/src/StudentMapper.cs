@@ -18,14 +18,14 @@ namespace StudentsBusiness
         // Initialize a DataAccess object with the connection string
         DataAccess _da = new DataAccess(_connectionString);
 
-        // 0. Constructor
+        // Constructor
         public StudentMapper()
         {
             // Call the GetConnection() method within DataAccess class
             _da.GetConnection();
         }
 
-        // 1. Delete a student
+        // Delete a student
         public string deleteStudent(int studentID)
         {
             // Build incoming parameter
@@ -61,7 +61,7 @@ namespace StudentsBusiness
             return allStudentsArrayList;
         }
 
-        // 3. Search a student by ID
+        // Search a student by ID
         public Student getStudentByID(int studentID)
         {
             // Build param array
@@ -88,7 +88,7 @@ namespace StudentsBusiness
             }
         }
 
-        // 2. Insert a student
+        // Insert a student
         public string insertStudent(Student newStudent)
         {
             // Build param array
@@ -131,7 +131,7 @@ namespace StudentsBusiness
             return _da.Execute(CommandType.StoredProcedure, "insertStudent", paramArray);
         }
 
-        // 4. Update a student
+        // Update a student
         public string updateStudent(Student modStudent)
         {
             // Build param array
