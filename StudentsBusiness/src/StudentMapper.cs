@@ -46,10 +46,10 @@ namespace StudentsBusiness
             List<Student> allStudentsArrayList = new List<Student>();
 
             // Execute the stored procedure to get the whole list of students
-            DataSet getDataSQLResultTable = _da.GetDataSet("getAllStudents", null);
+            DataSet dataSet = _da.GetDataSet("getAllStudents", null);
 
             // Convert the DataTable to arraylist
-            foreach (DataRow incomingStudentRecord in getDataSQLResultTable.Tables[0].Rows)
+            foreach (DataRow incomingStudentRecord in dataSet.Tables[0].Rows)
             {
                 // Each row must carry every column the Student(DataRow) constructor reads, so the
                 // procedure's result set decides whether this line throws.
