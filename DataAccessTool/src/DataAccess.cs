@@ -128,13 +128,12 @@ namespace DataAccessTool
         //A catch all that does all the actions specified within the one call to the database.
         public string Execute(CommandType type, string cmdText, SqlParameter[] cmdParams)
         {
-            int result = -1;
             try
             {
                 GetConnection();
                 SqlCommand cmd = new SqlCommand();
                 PrepareCommand(_dataConnection, cmd, null, type, cmdText, cmdParams);
-                result = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
                 CloseConnection();
                 return "Success!";
             }
